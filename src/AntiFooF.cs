@@ -14,9 +14,27 @@ using TaleWorlds.MountAndBlade;
 /// </summary>
 public static class AntiFooF {
 
+	/// <summary>
+	/// The shooter is in formation with at least RLBAllyCount allies within RLBAllyRange, measured
+	/// as RLB.IsAllowedToSpawn measures allies; only then does the shot's hit count.
+	/// </summary>
 	public static void OnAgentShootMissile(Agent shooterAgent, EquipmentIndex weaponIndex, Vec3 position,
 	                                       Vec3 velocity,
-	                                       Mat3 orientation, bool hasRigidBody, int forcedMissileIndex) {}
+	                                       Mat3 orientation, bool hasRigidBody, int forcedMissileIndex) {
+		if (!Config.Get().AntiFooF) {
+			return;
+		}
+		int nearbyAllies = 0;
+		AgentProximityMap.ProximityMapSearchStruct search = AgentProximityMap.BeginSearch(Mission.Current, shooterAgent.Position.AsVec2, Config.Get().RLBAllyRange * 100f, false);
+		while (search.LastFoundAgent != null) {
+			if (search.LastFoundAgent != shooterAgent && search.LastFoundAgent.Team == shooterAgent.Team
+			    && search.LastFoundAgent.Position.DistanceSquared(shooterAgent.Position) < Config.Get().RLBAllyRange * 100) {
+				nearbyAllies++;
+			}
+			AgentProximityMap.FindNext(Mission.Current, ref search);
+		}
+		shooterAgent.GetComponent<CommonAgentComponent>().RangedDamage = nearbyAllies >= Config.Get().RLBAllyCount;
+	}
 	
 	/// <summary>
 	/// The hit is not blocked. The victim's health is raised afterwards by the damage the hit

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using DedicatedServer;
 using SwordMusketServer;
+using TaleWorlds.MountAndBlade;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -24,6 +25,8 @@ namespace SwordMusketServer.Tests
             Config.LoadDefaults();
             Run(() => Host.StartMission(mode, culture1, culture2));
         }
+
+        public static Agent AgentOf(string handle) => Host.Players[handle].ControlledAgent;
 
         /// <summary>
         /// Runs the commands and returns what the host printed.

@@ -535,8 +535,7 @@ namespace SwordMusketServer.RLB
 					bannerIndex = i;
 				}
 			}
-			// Slot 0 is excluded by > 0, so a banner in slot 0 is not dropped here.
-			if (bannerIndex > 0)
+			if (bannerIndex >= 0)
 			{
 				killedAgent.DropItem((EquipmentIndex)bannerIndex, WeaponClass.Undefined);
 			}

@@ -250,14 +250,14 @@ namespace TaleWorlds.MountAndBlade
 
         /// <summary>
         /// A client connects, loads the mission and is synchronized, with the mission's network
-        /// behaviours told of each step.
+        /// behaviours told of each step. It starts as a spectator.
         /// </summary>
         public static NetworkCommunicator ConnectClient(PlayerConnectionInfo playerConnectionInfo)
         {
             List<MissionNetwork> behaviors = Mission.Current.MissionBehaviors.OfType<MissionNetwork>().ToList();
             behaviors.ForEach(behavior => behavior.NewClientConnect(playerConnectionInfo));
             NetworkCommunicator peer = AddNewPlayerOnServer(playerConnectionInfo, false, false);
-            peer.AddComponent<MissionPeer>();
+            peer.AddComponent<MissionPeer>().Team = Mission.Current.SpectatorTeam;
             behaviors.ForEach(behavior => behavior.EarlyNewClientAfterLoadingFinished(peer));
             behaviors.ForEach(behavior => behavior.NewClientAfterLoadingFinished(peer));
             behaviors.ForEach(behavior => behavior.LateNewClientAfterLoadingFinished(peer));

@@ -11,7 +11,8 @@ namespace SwordMusketServer.Tests
 {
     /// <summary>
     /// The module is loaded once a test run, by the host, from this test's output folder; each
-    /// test starts its game mode anew with default settings.
+    /// test starts its game mode anew with default settings, but for nicknames, which only the
+    /// nickname tests ask for.
     /// </summary>
     public static class Server
     {
@@ -23,6 +24,7 @@ namespace SwordMusketServer.Tests
         {
             Host.ToString();
             Config.LoadDefaults();
+            Config.Get().UseNicknames = false;
             Run(() => Host.StartMission(mode, culture1, culture2));
         }
 

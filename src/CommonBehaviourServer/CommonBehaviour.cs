@@ -370,6 +370,10 @@ namespace SwordMusketServer.CommonBehaviourServer
             // damage lookup in OnAgentHit fails.
             networkPeer.AddComponent<CommonPeerComponent>();
             CommonMethods.SendChatMessageToPeer(networkPeer, "Your PlayerID: " + networkPeer.PlayerConnectionInfo.PlayerID.ToString(), "#FFFFFFFF");
+            foreach (int key in ServerHotkeys.Hotkeys)
+            {
+                CommonMethods.RegisterKeyOnClient(networkPeer, key);
+            }
 
         }
 

@@ -47,6 +47,8 @@ namespace SwordMusketServer.Transmission
                 // any other type code, is dropped silently.
                 if (type == EventType_ServerHotkey && amountInts == 1) ServerHotkeys.HotkeyPressed(fromPeer, int1);
             }
+            // On a client, a peer's points (one peer, one int) go to that peer's representative.
+            if (GameNetwork.IsClient && type == RLBPointsUpdateMessage && amountPeers == 1 && amountInts == 1) RLB.RLBMissionRepresentative.HandleServerEventRLBPointsUpdate(networkPeer1, int1);
         }
 
         /// <summary>

@@ -82,8 +82,6 @@ namespace TaleWorlds.MountAndBlade
 
         public State CurrentState { get; private set; } = State.NewlyCreated;
 
-        public MissionMode Mode { get; private set; }
-
         public Scene Scene { get; }
 
         public List<MissionBehavior> MissionBehaviors { get; } = new List<MissionBehavior>();
@@ -117,7 +115,10 @@ namespace TaleWorlds.MountAndBlade
             MissionBehaviors.Add(behavior);
         }
 
-        public void SetMissionMode(MissionMode newMode, bool atStart) => Mode = newMode;
+        // The mission mode sets a client's camera and controls; a server has none.
+        public void SetMissionMode(MissionMode newMode, bool atStart)
+        {
+        }
 
         internal void Start(IEnumerable<MissionBehavior> behaviors)
         {

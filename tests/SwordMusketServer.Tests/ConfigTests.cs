@@ -10,7 +10,7 @@ namespace SwordMusketServer.Tests
         [Fact]
         public async Task FirstLoadWritesTheDefaultsAndTheNextLoadReadsTheFile()
         {
-            Server.Host.ToString();
+            _ = Server.Host;
             string path = Path.Combine(SMUtil.GetPluginDirNoData(), "config.xml");
             File.Delete(path);
 

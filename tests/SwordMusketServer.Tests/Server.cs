@@ -22,7 +22,7 @@ namespace SwordMusketServer.Tests
 
         public static void Start(string mode, string culture1 = "vlandia", string culture2 = "battania")
         {
-            Host.ToString();
+            _ = Host;
             Config.LoadDefaults();
             Config.Get().UseNicknames = false;
             Run(() => Host.StartMission(mode, culture1, culture2));

@@ -55,11 +55,14 @@ public static class AntiFooF {
 		}
 
 		
-		// Both attacker and victim need a MissionPeer here, so only player-controlled agents are
-		// expected.
+		// Only an agent with a MissionPeer is told; AI agents have none.
 		if (!attacker.GetComponent<CommonAgentComponent>().RangedDamage) {
-			CommonMethods.SendChatMessageToPeer(attacker.MissionPeer.GetNetworkPeer(), "You shot out of formation and your hit was reversed", "#FF0000FF");
-			CommonMethods.SendChatMessageToPeer(victim.MissionPeer.GetNetworkPeer(), "You were shot out of formation and got healed again", "#00FF00FF");
+			if (attacker.MissionPeer != null) {
+				CommonMethods.SendChatMessageToPeer(attacker.MissionPeer.GetNetworkPeer(), "You shot out of formation and your hit was reversed", "#FF0000FF");
+			}
+			if (victim.MissionPeer != null) {
+				CommonMethods.SendChatMessageToPeer(victim.MissionPeer.GetNetworkPeer(), "You were shot out of formation and got healed again", "#00FF00FF");
+			}
 			victim.Health += collisionData.InflictedDamage;
 		}
 	}

@@ -11,10 +11,11 @@ using TaleWorlds.MountAndBlade;
 public static class BleedingAndHealing
 {
     /// <summary>
-    /// Built when the class is first touched, reading Mission.Current at that moment, so a mission
-    /// must already be running. Fires every 4 seconds.
+    /// Built anew on the first tick of each mission, from that mission's time. Fires every 4
+    /// seconds.
     /// </summary>
-    private static Timer _bleedingCheckTimer = new Timer(Mission.Current.CurrentTime, 4.0f);
+    private static Timer _bleedingCheckTimer;
+    private static Mission _bleedingCheckMission;
     /// <summary>
     /// Call every tick. On each 4 s check, every active bleeding agent loses 5 HP. For example, 100
     /// HP runs out after 20 checks, about 80 s.
@@ -22,6 +23,12 @@ public static class BleedingAndHealing
     public static void BleedingTick() {
 	    
 	    if (!Config.Get().Bleeding) { return; }
+	    
+	    if (_bleedingCheckMission != Mission.Current)
+	    {
+		    _bleedingCheckMission = Mission.Current;
+		    _bleedingCheckTimer = new Timer(Mission.Current.CurrentTime, 4.0f);
+	    }
 	    
 	    if (_bleedingCheckTimer.Check(Mission.Current.CurrentTime))
 	    {

@@ -21,8 +21,7 @@ namespace SwordMusketServer.BattleNoFlags
         public override void StartMultiplayerGame(string scene)
         {
             // On the server, BattleNoFlags is created with the FlagDomination game type and spawns
-            // use the FlagDomination spawn frames. MultiplayerAdminComponent appears twice in the
-            // server list.
+            // use the FlagDomination spawn frames.
             MissionState.OpenNew(
                 "GfMode",
                 new(scene),
@@ -62,8 +61,7 @@ namespace SwordMusketServer.BattleNoFlags
                         new MultiplayerAdminComponent(), new MultiplayerGameNotificationsComponent(),
                         new TaleWorlds.MountAndBlade.Source.Missions.MissionOptionsComponent(),
                         new MissionScoreboardComponent(new BattleScoreboardData()),
-                        new EquipmentControllerLeaveLogic(), new MultiplayerPreloadHelper(),
-                        new MultiplayerAdminComponent()
+                        new EquipmentControllerLeaveLogic(), new MultiplayerPreloadHelper()
                     }, true, true);
         }
     }

@@ -112,9 +112,10 @@ namespace SwordMusketServer.CommonBehaviourServer
             // counted toward the attacker's total.
             int damage = BleedingAndHealing.IsHit(affectedAgent, affectorAgent, affectorWeapon, blow.InflictedDamage);
             // Damage counts only for player-controlled attackers hitting someone else on another
-            // team, and only when it is positive. The MissionPeer must carry a
-            // CommonPeerComponent, which is added after client sync.
-            if (!affectorAgent.IsAIControlled && affectedAgent != affectorAgent
+            // team, and only when it is positive; a hit with no attacker, such as a fall, counts
+            // for no one. The MissionPeer must carry a CommonPeerComponent, which is added after
+            // client sync.
+            if (affectorAgent != null && !affectorAgent.IsAIControlled && affectedAgent != affectorAgent
                                               && affectorAgent.Team != affectedAgent.Team && damage > 0)
             {
                 affectorAgent.MissionPeer.GetComponent<CommonPeerComponent>().damageDealt += damage;

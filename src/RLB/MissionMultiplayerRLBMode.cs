@@ -23,7 +23,7 @@ namespace SwordMusketServer.RLB
             // The server and client build different behavior lists; only the server gets the
             // game-mode logic, spawn component, polls and AI handling, and only clients get
             // achievements, match history and recent players.
-            MissionState.OpenNew("RLB", new MissionInitializerRecord(scene), (Mission missionController) => GameNetwork.IsServer ? new MissionBehavior[20]
+            MissionState.OpenNew("RLB", new MissionInitializerRecord(scene), (Mission missionController) => GameNetwork.IsServer ? new MissionBehavior[19]
             {
                 MissionLobbyComponent.CreateBehavior(),
                 new MissionMultiplayerRLB(),
@@ -43,8 +43,7 @@ namespace SwordMusketServer.RLB
                 new MissionAgentPanicHandler(),
                 new AgentHumanAILogic(),
                 new EquipmentControllerLeaveLogic(),
-                new MultiplayerPreloadHelper(),
-                new MultiplayerAdminComponent()
+                new MultiplayerPreloadHelper()
             } : new MissionBehavior[18]
             {
                 MissionLobbyComponent.CreateBehavior(),

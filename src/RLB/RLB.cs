@@ -429,6 +429,7 @@ namespace SwordMusketServer.RLB
 				}
 				else
 				{
+					RLB.agents[agent.Index] = agent;
 					RLB.removeFlagFromAgentIndex(agent.Index);
 				}
 				// Once picked up, the entity is no longer a ground prop; Remove on a missing key
@@ -508,7 +509,7 @@ namespace SwordMusketServer.RLB
 			{
 				return;
 			}
-			if (affectedAgent.Team == affectorAgent.Team)
+			if (affectorAgent != null && affectedAgent.Team == affectorAgent.Team)
 			{
 				int bannerIndex = -1;
 				for (int i = 0; i <= 4; i++)
@@ -570,9 +571,7 @@ namespace SwordMusketServer.RLB
 					}
 					catch
 					{
-						// Slot 1 is set to -1 before the removal, so the removal uses key -1, not
-						// the stale index.
-						RLB.troopSlots[entry.Key][1] = -1;
+						// The stale index leaves the registry before slot 1 is cleared.
 						try
 						{
 							RLB.banners.Remove(RLB.troopSlots[entry.Key][1]);
@@ -580,6 +579,7 @@ namespace SwordMusketServer.RLB
 						catch
 						{
 						}
+						RLB.troopSlots[entry.Key][1] = -1;
 					}
 				}
 				if (RLB.troopSlots[entry.Key][2] >= 0)

@@ -26,6 +26,7 @@ namespace SwordMusketServer.RLB
 			if (missionRepresentative != null)
 			{
 				missionRepresentative.UpdatePoints(points);
+				missionRepresentative.OnPeerPointsUpdated?.Invoke(networkCommunicator, points);
 			}
 		}
 

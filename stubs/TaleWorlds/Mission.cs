@@ -269,11 +269,11 @@ namespace TaleWorlds.MountAndBlade
         /// <summary>
         /// The attacker strikes the victim with the weapon it wields, or fires it: the damage model
         /// turns the base damage into the damage taken, then the behaviours hear of the hit, and a
-        /// victim left without health dies.
+        /// victim left without health dies. A hit with no attacker is the scene's, such as a fall.
         /// </summary>
         public void HitAgent(Agent attacker, Agent victim, float baseDamage, bool isAlternativeAttack, bool isMissile)
         {
-            EquipmentIndex weaponIndex = attacker.GetWieldedItemIndex(Agent.HandIndex.MainHand);
+            EquipmentIndex weaponIndex = attacker?.GetWieldedItemIndex(Agent.HandIndex.MainHand) ?? EquipmentIndex.None;
             MissionWeapon weapon = weaponIndex == EquipmentIndex.None ? MissionWeapon.Invalid : attacker.Equipment[weaponIndex];
             if (isMissile)
             {
@@ -281,14 +281,14 @@ namespace TaleWorlds.MountAndBlade
             }
             AttackCollisionData collisionData = new AttackCollisionData { IsAlternativeAttack = isAlternativeAttack };
             collisionData.InflictedDamage = (int)MissionGameModels.Current.AgentApplyDamageModel.CalculateDamage(new AttackInformation(), collisionData, weapon, baseDamage);
-            Blow blow = new Blow(attacker.Index) { InflictedDamage = collisionData.InflictedDamage };
+            Blow blow = new Blow(attacker?.Index ?? -1) { InflictedDamage = collisionData.InflictedDamage };
             victim.Health -= blow.InflictedDamage;
             ForEachBehavior(behavior => behavior.OnAgentHit(victim, attacker, weapon, blow, collisionData));
             if (isMissile)
             {
                 ForEachBehavior(behavior => behavior.OnMissileHit(attacker, victim, false, collisionData));
             }
-            Debug.Print(attacker.Name + " hit " + victim.Name + " for " + blow.InflictedDamage + ", health " + victim.Health);
+            Debug.Print((attacker?.Name ?? "the scene") + " hit " + victim.Name + " for " + blow.InflictedDamage + ", health " + victim.Health);
             if (victim.IsActive() && victim.Health <= 0f)
             {
                 victim.Die(blow);

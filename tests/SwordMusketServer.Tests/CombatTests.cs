@@ -1,4 +1,8 @@
 using SwordMusketServer.CommonBehaviourServer;
+using TaleWorlds.Core;
+using TaleWorlds.Library;
+using TaleWorlds.MountAndBlade;
+using TaleWorlds.ObjectSystem;
 using Xunit;
 
 namespace SwordMusketServer.Tests
@@ -47,6 +51,18 @@ namespace SwordMusketServer.Tests
         }
 
         [Fact]
+        public void BleedingTicksFourSecondsAfterTheStartOfANewMission()
+        {
+            Config.Get().Bleeding = true;
+            Server.Run("tick 30");
+            Server.Start("GfMode");
+            Config.Get().Bleeding = true;
+            Server.Run("join a 1", "join b 2", "team a attacker", "team b defender", "tick 1", "hit a b 25", "tick 3.5");
+
+            Assert.Equal(70, Server.AgentOf("b").Health);
+        }
+
+        [Fact]
         public void NothingBleedsWithTheSettingOff()
         {
             Server.Run("hit a b 50", "tick 10");
@@ -78,6 +94,9 @@ namespace SwordMusketServer.Tests
         [Fact]
         public void DamageToEnemiesIsSentToEveryClientAndToALateJoiner()
         {
+            Mission.Current.HitAgent(null, Server.AgentOf("b"), 10, false, false);
+            Assert.Equal(90, Server.AgentOf("b").Health);
+
             string output = Server.Run("wield a 2", "hit a b 10", "hit a c 10", "hit a b 10");
             Assert.Contains("to c: Send1NetworkPeer1IntToClient Type=7 NetworkPeer1=a Int1=30", output);
             Assert.DoesNotContain("Int1=45", output);
@@ -100,6 +119,13 @@ namespace SwordMusketServer.Tests
             Assert.Contains("to a: Send2StringToClient Type=3 String1=You shot out of formation and your hit was reversed", output);
             Assert.Contains("to b: Send2StringToClient Type=3 String1=You were shot out of formation and got healed again", output);
             Assert.Equal(70, Server.AgentOf("b").Health);
+
+            BasicCharacterObject character = MBObjectManager.Instance.GetObject<BasicCharacterObject>("battania_0_line");
+            Agent bot = Mission.Current.SpawnAgent(new AgentBuildData(character).Team(Mission.Current.Teams.Defender).InitialPosition(new Vec3(500f, 500f)));
+            Mission.Current.HitAgent(Server.AgentOf("a"), bot, 30, false, true);
+            Mission.Current.HitAgent(bot, Server.AgentOf("a"), 30, false, true);
+            Assert.Equal(100, bot.Health);
+            Assert.Equal(100, Server.AgentOf("a").Health);
 
             Config.Get().AntiFooF = false;
             Server.Run("shoot a b 30");

@@ -1,6 +1,8 @@
 using System.Linq;
 using TaleWorlds.Core;
+using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.ObjectSystem;
 using Xunit;
 
 namespace SwordMusketServer.Tests
@@ -75,6 +77,11 @@ namespace SwordMusketServer.Tests
             Assert.True(HasBanner("c"));
             Server.Run("drop c 4", "pickup a 2", "hit b c 70", "tick 25");
             Assert.True(Server.AgentOf("c").Position.DistanceSquared(Server.AgentOf("a").Position) <= 25f);
+
+            ItemObject banner = MBObjectManager.Instance.GetObject<ItemObject>("Banner");
+            int ofNoTroop = Mission.Current.AddItemToGround(new MissionWeapon(banner, null, null), new Vec3(12f, 12f)).Id;
+            Server.Run("pickup c " + ofNoTroop);
+            Assert.DoesNotContain(Enumerable.Range(0, 5), slot => Server.AgentOf("c").Equipment[slot].Item == banner);
         }
 
         [Fact]
@@ -108,12 +115,14 @@ namespace SwordMusketServer.Tests
             StartWith("c");
             Server.Run("wield c 2", "hit c a 20");
             Assert.Equal(100, Server.AgentOf("a").Health);
+            Mission.Current.HitAgent(null, Server.AgentOf("a"), 10, false, false);
+            Assert.Equal(90, Server.AgentOf("a").Health);
             Server.Run("hit b a 20", "wield a 2", "hit a c 20");
-            Assert.Equal(70, Server.AgentOf("a").Health);
+            Assert.Equal(60, Server.AgentOf("a").Health);
             Assert.Equal(70, Server.AgentOf("c").Health);
             Config.Get().RLBBlockFlagTK = false;
             Server.Run("hit c a 20");
-            Assert.Equal(40, Server.AgentOf("a").Health);
+            Assert.Equal(30, Server.AgentOf("a").Health);
         }
 
         [Fact]

@@ -28,23 +28,23 @@ namespace SwordMusketServer.RLB
 			Dictionary<int, int> slots = new Dictionary<int, int>
 			{
 				{
-					0,
+					RLB.slot_player_flag_troop,
 					-1
 				},
 				{
-					1,
+					RLB.slot_player_flag_team,
 					-1
 				},
 				{
-					2,
+					RLB.slot_player_flag_troop_temp_add,
 					1
 				},
 				{
-					3,
+					RLB.slot_player_troop_temp_add,
 					1
 				},
 				{
-					4,
+					RLB.slot_player_flag_slot,
 					-1
 				}
 			};
@@ -191,7 +191,7 @@ namespace SwordMusketServer.RLB
 						MissionPeer component = fromPeer.GetComponent<MissionPeer>();
 						// Only the chosen variant changes here; it takes effect in troop keys at
 						// the next spawn.
-						RLB.playerSlots[component.DisplayedName][3] = variant;
+						RLB.playerSlots[component.DisplayedName][RLB.slot_player_troop_temp_add] = variant;
 						CommonMethods.SendChatMessageToPeer(component.GetNetworkPeer(), "You set your troopVariant to: " + parts[1], "#FFFFFFFF");
 						result = false;
 						return result;
@@ -278,7 +278,7 @@ namespace SwordMusketServer.RLB
 				}
 				// Both banners are the same item type; without a recorded flag slot, drop the slot
 				// matching the new item.
-				if (!dropped && RLB.playerSlots[missionPeer.DisplayedName][4] == -1)
+				if (!dropped && RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_slot] == -1)
 				{
 					foreach (int slot in bannerSlots)
 					{
@@ -292,7 +292,7 @@ namespace SwordMusketServer.RLB
 				}
 				else if (!dropped)
 				{
-					int flagSlot = RLB.playerSlots[missionPeer.DisplayedName][4];
+					int flagSlot = RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_slot];
 					if (RLB.isBannerPresent(agent, flagSlot) && item.WeaponCopy.Item == agent.Equipment[flagSlot].Item)
 					{
 						agent.DropItem((EquipmentIndex)flagSlot, WeaponClass.Undefined);
@@ -320,18 +320,18 @@ namespace SwordMusketServer.RLB
 				{
 					// The picker now counts as carrying this troop's flag, so a later drop writes
 					// back to the same key.
-					RLB.playerSlots[missionPeer.DisplayedName][0] = RLB.troopSlots[troopKey][7];
-					RLB.playerSlots[missionPeer.DisplayedName][1] = RLB.troopSlots[troopKey][0];
-					RLB.playerSlots[missionPeer.DisplayedName][2] = RLB.troopSlots[troopKey][6];
-					RLB.troopSlots[troopKey][1] = -1;
-					RLB.troopSlots[troopKey][2] = agent.Index;
+					RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_troop] = RLB.troopSlots[troopKey][RLB.slot_troop_flag_troopID];
+					RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_team] = RLB.troopSlots[troopKey][RLB.slot_troop_flag_team];
+					RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_troop_temp_add] = RLB.troopSlots[troopKey][RLB.slot_troop_flag_tempadd];
+					RLB.troopSlots[troopKey][RLB.slot_troop_flag_prop] = -1;
+					RLB.troopSlots[troopKey][RLB.slot_troop_flag_agent] = agent.Index;
 					RLB.agents[agent.Index] = agent;
-					RLB.troopSlots[troopKey][3] = -1;
+					RLB.troopSlots[troopKey][RLB.slot_troop_flag_despawn_time] = -1;
 					for (int j = 0; j <= 4; j++)
 					{
 						if (agent.Equipment[j].Item != null && agent.Equipment[j].Item.Type == ItemObject.ItemTypeEnum.Banner)
 						{
-							RLB.playerSlots[missionPeer.DisplayedName][4] = j;
+							RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_slot] = j;
 						}
 					}
 					// A mounted picker keeps ownership in the slots but cannot hold the banner;
@@ -348,15 +348,15 @@ namespace SwordMusketServer.RLB
 					}
 					// Slot 4 is the capture countdown: -1 idle, a positive value counts down in
 					// FlagTick, 0 means capture is due. Own-team pickup cancels it.
-					if (RLB.troopSlots[troopKey][0] == agent.Team.TeamIndex)
+					if (RLB.troopSlots[troopKey][RLB.slot_troop_flag_team] == agent.Team.TeamIndex)
 					{
-						RLB.troopSlots[troopKey][4] = -1;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_capture_time] = -1;
 					}
-					else if (RLB.troopSlots[troopKey][4] == -1)
+					else if (RLB.troopSlots[troopKey][RLB.slot_troop_flag_capture_time] == -1)
 					{
-						RLB.troopSlots[troopKey][4] = Config.Get().RLBCaptureTime;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_capture_time] = Config.Get().RLBCaptureTime;
 					}
-					else if (RLB.troopSlots[troopKey][4] == 0)
+					else if (RLB.troopSlots[troopKey][RLB.slot_troop_flag_capture_time] == 0)
 					{
 						for (int l = 0; l <= 4; l++)
 						{
@@ -377,7 +377,7 @@ namespace SwordMusketServer.RLB
 								if (peer.IsSynchronized)
 								{
 									MissionPeer component = peer.GetComponent<MissionPeer>();
-									if (component.SelectedTroopIndex == RLB.troopSlots[troopKey][7] && component.Team.TeamIndex == RLB.troopSlots[troopKey][0] && RLB.playerSlots[component.DisplayedName][3] == RLB.troopSlots[troopKey][6])
+									if (component.SelectedTroopIndex == RLB.troopSlots[troopKey][RLB.slot_troop_flag_troopID] && component.Team.TeamIndex == RLB.troopSlots[troopKey][RLB.slot_troop_flag_team] && RLB.playerSlots[component.DisplayedName][RLB.slot_player_troop_temp_add] == RLB.troopSlots[troopKey][RLB.slot_troop_flag_tempadd])
 									{
 										capturePoints += Config.Get().RLBDynCapturePointsPerSoldier;
 									}
@@ -387,7 +387,7 @@ namespace SwordMusketServer.RLB
 							capturePoints = Math.Max(capturePoints, Config.Get().RLBDynCapturePointsMin);
 						}
 						// The owning team loses the tickets; the capturer's team gains nothing.
-						if (Mission.Current.Teams.Attacker.TeamIndex == RLB.troopSlots[troopKey][0])
+						if (Mission.Current.Teams.Attacker.TeamIndex == RLB.troopSlots[troopKey][RLB.slot_troop_flag_team])
 						{
 							RLB.setScore(Mission.Current.Teams.Attacker, capturePoints * -1);
 						}
@@ -420,11 +420,11 @@ namespace SwordMusketServer.RLB
 						}
 						// Clearing all timers and links leaves the troop with no banner, so its
 						// next spawn gets a fresh one.
-						RLB.troopSlots[troopKey][1] = -1;
-						RLB.troopSlots[troopKey][2] = -1;
-						RLB.troopSlots[troopKey][3] = -1;
-						RLB.troopSlots[troopKey][4] = -1;
-						RLB.troopSlots[troopKey][5] = -1;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_prop] = -1;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_agent] = -1;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_despawn_time] = -1;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_capture_time] = -1;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] = -1;
 					}
 				}
 				else
@@ -448,7 +448,7 @@ namespace SwordMusketServer.RLB
 		{
 			foreach (KeyValuePair<string, Dictionary<int, int>> entry in RLB.troopSlots)
 			{
-				if (RLB.troopSlots[entry.Key][1] == flagIndex)
+				if (RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop] == flagIndex)
 				{
 					return entry.Key;
 				}
@@ -477,9 +477,9 @@ namespace SwordMusketServer.RLB
 			if (item.WeaponCopy.Item.ItemType == ItemObject.ItemTypeEnum.Banner)
 			{
 				MissionPeer missionPeer = agent.MissionPeer;
-				int team = RLB.playerSlots[missionPeer.DisplayedName][1];
-				int troop = RLB.playerSlots[missionPeer.DisplayedName][0];
-				int tempAdd = RLB.playerSlots[missionPeer.DisplayedName][2];
+				int team = RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_team];
+				int troop = RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_troop];
+				int tempAdd = RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_troop_temp_add];
 				// Throws if the player never spawned with or picked up a flag, because the
 				// "-1+-1+1" key has no troop entry.
 				string key = team.ToString() + "+" + troop.ToString() + "+" + tempAdd.ToString();
@@ -491,11 +491,11 @@ namespace SwordMusketServer.RLB
 					propIndex = RLB.banners.Keys.Max() + 1;
 				}
 				propIndex = Math.Max(0, propIndex);
-				RLB.troopSlots[key][1] = propIndex;
+				RLB.troopSlots[key][RLB.slot_troop_flag_prop] = propIndex;
 				RLB.banners[propIndex] = item;
-				RLB.troopSlots[key][2] = -1;
-				RLB.troopSlots[key][5] = 0;
-				RLB.troopSlots[key][3] = Config.Get().RLBDespawnTime;
+				RLB.troopSlots[key][RLB.slot_troop_flag_agent] = -1;
+				RLB.troopSlots[key][RLB.slot_troop_flag_elli] = 0;
+				RLB.troopSlots[key][RLB.slot_troop_flag_despawn_time] = Config.Get().RLBDespawnTime;
 			}
 		}
 
@@ -558,13 +558,13 @@ namespace SwordMusketServer.RLB
 			RLB.initScoreOnce();
 			foreach (KeyValuePair<string, Dictionary<int, int>> entry in RLB.troopSlots)
 			{
-				if (RLB.troopSlots[entry.Key][1] >= 0)
+				if (RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop] >= 0)
 				{
 					try
 					{
 						// A prop whose entity was deleted or replaced throws or fails the type
 						// check; either way the troop loses the prop link.
-						if (RLB.banners[RLB.troopSlots[entry.Key][1]].WeaponCopy.Item.ItemType != ItemObject.ItemTypeEnum.Banner)
+						if (RLB.banners[RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop]].WeaponCopy.Item.ItemType != ItemObject.ItemTypeEnum.Banner)
 						{
 							throw new InvalidCastException();
 						}
@@ -574,19 +574,19 @@ namespace SwordMusketServer.RLB
 						// The stale index leaves the registry before slot 1 is cleared.
 						try
 						{
-							RLB.banners.Remove(RLB.troopSlots[entry.Key][1]);
+							RLB.banners.Remove(RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop]);
 						}
 						catch
 						{
 						}
-						RLB.troopSlots[entry.Key][1] = -1;
+						RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop] = -1;
 					}
 				}
-				if (RLB.troopSlots[entry.Key][2] >= 0)
+				if (RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent] >= 0)
 				{
 					try
 					{
-						Agent agent = RLB.agents[RLB.troopSlots[entry.Key][2]];
+						Agent agent = RLB.agents[RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent]];
 						if (agent.IsActive())
 						{
 							bool hasBanner = false;
@@ -603,72 +603,72 @@ namespace SwordMusketServer.RLB
 								MissionPeer missionPeer = agent.MissionPeer;
 								// The carrier holds a banner but belongs to another troop key, so
 								// this troop's link is dropped.
-								if (string.CompareOrdinal(RLB.playerSlots[missionPeer.DisplayedName][1].ToString() + "+" + RLB.playerSlots[missionPeer.DisplayedName][0].ToString() + "+" + RLB.playerSlots[missionPeer.DisplayedName][2].ToString(), entry.Key) != 0)
+								if (string.CompareOrdinal(RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_team].ToString() + "+" + RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_troop].ToString() + "+" + RLB.playerSlots[missionPeer.DisplayedName][RLB.slot_player_flag_troop_temp_add].ToString(), entry.Key) != 0)
 								{
-									RLB.troopSlots[entry.Key][2] = -1;
+									RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent] = -1;
 								}
 							}
 							else
 							{
-								RLB.troopSlots[entry.Key][2] = -1;
+								RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent] = -1;
 							}
 						}
 						else
 						{
-							RLB.troopSlots[entry.Key][2] = -1;
+							RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent] = -1;
 						}
 					}
 					catch
 					{
-						RLB.troopSlots[entry.Key][2] = -1;
+						RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent] = -1;
 					}
 				}
 				// A flag both carried and on the ground is not allowed; both copies are removed
 				// and the troop resets.
-				if (RLB.troopSlots[entry.Key][2] >= 0 && RLB.troopSlots[entry.Key][1] >= 0)
+				if (RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent] >= 0 && RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop] >= 0)
 				{
-					RLB.removeFlagFromAgentIndex(RLB.troopSlots[entry.Key][2]);
-					RLB.troopSlots[entry.Key][2] = -1;
-					RLB.removeFlagFromPropIndex(RLB.troopSlots[entry.Key][1]);
-					RLB.troopSlots[entry.Key][1] = -1;
+					RLB.removeFlagFromAgentIndex(RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent]);
+					RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent] = -1;
+					RLB.removeFlagFromPropIndex(RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop]);
+					RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop] = -1;
 				}
 				// Spawn eligibility is cached per tick in slot 5; -1 forces IsAllowedToSpawn to
 				// recompute.
-				RLB.troopSlots[entry.Key][5] = -1;
-				int despawnTimer = RLB.troopSlots[entry.Key][3];
+				RLB.troopSlots[entry.Key][RLB.slot_troop_flag_elli] = -1;
+				int despawnTimer = RLB.troopSlots[entry.Key][RLB.slot_troop_flag_despawn_time];
 				if (despawnTimer >= 0)
 				{
 					despawnTimer--;
 					// A despawn timer without a ground prop is cancelled; on reaching -1 the
 					// ground banner is deleted.
-					if (RLB.troopSlots[entry.Key][1] == -1)
+					if (RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop] == -1)
 					{
 						despawnTimer = -1;
 					}
 					else if (despawnTimer == -1)
 					{
-						RLB.removeFlagFromPropIndex(RLB.troopSlots[entry.Key][1]);
-						RLB.troopSlots[entry.Key][1] = -1;
+						RLB.removeFlagFromPropIndex(RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop]);
+						RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop] = -1;
 					}
-					RLB.troopSlots[entry.Key][3] = despawnTimer;
+					RLB.troopSlots[entry.Key][RLB.slot_troop_flag_despawn_time] = despawnTimer;
 				}
-				int captureTimer = RLB.troopSlots[entry.Key][4];
+				int captureTimer = RLB.troopSlots[entry.Key][RLB.slot_troop_flag_capture_time];
 				if (captureTimer >= 0)
 				{
 					captureTimer--;
 					// With no carrier, the timer parks at 0 so the next enemy pickup completes the
 					// capture at once.
-					if (RLB.troopSlots[entry.Key][2] == -1)
+					if (RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent] == -1)
 					{
 						captureTimer = 0;
 					}
-					else if (RLB.agents[RLB.troopSlots[entry.Key][2]].Team.TeamIndex == RLB.troopSlots[entry.Key][0])
+					else if (RLB.agents[RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent]].Team.TeamIndex == RLB.troopSlots[entry.Key][RLB.slot_troop_flag_team])
 					{
 						captureTimer = -1;
 					}
 					else if (captureTimer == -1)
 					{
-						Agent carrier = RLB.agents[RLB.troopSlots[entry.Key][2]];
+						Agent carrier = RLB.agents[RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent]];
 						for (int j = 0; j <= 4; j++)
 						{
 							if (RLB.isBannerPresent(carrier, j))
@@ -685,7 +685,7 @@ namespace SwordMusketServer.RLB
 								if (peer.IsSynchronized)
 								{
 									MissionPeer component = peer.GetComponent<MissionPeer>();
-									if (component.SelectedTroopIndex == RLB.troopSlots[entry.Key][7] && component.Team.TeamIndex == RLB.troopSlots[entry.Key][0] && RLB.playerSlots[component.DisplayedName][3] == RLB.troopSlots[entry.Key][6])
+									if (component.SelectedTroopIndex == RLB.troopSlots[entry.Key][RLB.slot_troop_flag_troopID] && component.Team.TeamIndex == RLB.troopSlots[entry.Key][RLB.slot_troop_flag_team] && RLB.playerSlots[component.DisplayedName][RLB.slot_player_troop_temp_add] == RLB.troopSlots[entry.Key][RLB.slot_troop_flag_tempadd])
 									{
 										capturePoints += Config.Get().RLBDynCapturePointsPerSoldier;
 									}
@@ -694,7 +694,7 @@ namespace SwordMusketServer.RLB
 							capturePoints = Math.Min(capturePoints, Config.Get().RLBDynCapturePointsMax);
 							capturePoints = Math.Max(capturePoints, Config.Get().RLBDynCapturePointsMin);
 						}
-						if (Mission.Current.Teams.Attacker.TeamIndex == RLB.troopSlots[entry.Key][0])
+						if (Mission.Current.Teams.Attacker.TeamIndex == RLB.troopSlots[entry.Key][RLB.slot_troop_flag_team])
 						{
 							RLB.setScore(Mission.Current.Teams.Attacker, capturePoints * -1);
 						}
@@ -724,13 +724,13 @@ namespace SwordMusketServer.RLB
 								}
 							}
 						}
-						RLB.troopSlots[entry.Key][1] = -1;
-						RLB.troopSlots[entry.Key][2] = -1;
-						RLB.troopSlots[entry.Key][3] = -1;
-						RLB.troopSlots[entry.Key][4] = -1;
-						RLB.troopSlots[entry.Key][5] = -1;
+						RLB.troopSlots[entry.Key][RLB.slot_troop_flag_prop] = -1;
+						RLB.troopSlots[entry.Key][RLB.slot_troop_flag_agent] = -1;
+						RLB.troopSlots[entry.Key][RLB.slot_troop_flag_despawn_time] = -1;
+						RLB.troopSlots[entry.Key][RLB.slot_troop_flag_capture_time] = -1;
+						RLB.troopSlots[entry.Key][RLB.slot_troop_flag_elli] = -1;
 					}
-					RLB.troopSlots[entry.Key][4] = captureTimer;
+					RLB.troopSlots[entry.Key][RLB.slot_troop_flag_capture_time] = captureTimer;
 				}
 			}
 		}
@@ -746,69 +746,69 @@ namespace SwordMusketServer.RLB
 			{
 				return 0;
 			}
-			string troopKey = player.Team.TeamIndex.ToString() + "+" + player.SelectedTroopIndex.ToString() + "+" + RLB.playerSlots[player.DisplayedName][3].ToString();
+			string troopKey = player.Team.TeamIndex.ToString() + "+" + player.SelectedTroopIndex.ToString() + "+" + RLB.playerSlots[player.DisplayedName][RLB.slot_player_troop_temp_add].ToString();
 			if (!RLB.troopSlots.ContainsKey(troopKey))
 			{
 				// The first spawn of a new troop key creates its entry and carries the flag.
 				Dictionary<int, int> slots = new Dictionary<int, int>
 				{
 					{
-						0,
+						RLB.slot_troop_flag_team,
 						player.Team.TeamIndex
 					},
 					{
-						1,
+						RLB.slot_troop_flag_prop,
 						-1
 					},
 					{
-						2,
+						RLB.slot_troop_flag_agent,
 						-1
 					},
 					{
-						3,
+						RLB.slot_troop_flag_despawn_time,
 						-1
 					},
 					{
-						4,
+						RLB.slot_troop_flag_capture_time,
 						-1
 					},
 					{
-						5,
+						RLB.slot_troop_flag_elli,
 						1
 					},
 					{
-						6,
-						RLB.playerSlots[player.DisplayedName][3]
+						RLB.slot_troop_flag_tempadd,
+						RLB.playerSlots[player.DisplayedName][RLB.slot_player_troop_temp_add]
 					},
 					{
-						7,
+						RLB.slot_troop_flag_troopID,
 						player.SelectedTroopIndex
 					}
 				};
 				RLB.troopSlots[troopKey] = slots;
 				return 1;
 			}
-			if (RLB.troopSlots[troopKey][5] == -1)
+			if (RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] == -1)
 			{
-				if (RLB.troopSlots[troopKey][2] == -1)
+				if (RLB.troopSlots[troopKey][RLB.slot_troop_flag_agent] == -1)
 				{
 					// No carrier and no ground banner means the flag is gone, so the next spawn
 					// brings a new one.
-					if (RLB.troopSlots[troopKey][1] == -1)
+					if (RLB.troopSlots[troopKey][RLB.slot_troop_flag_prop] == -1)
 					{
-						RLB.troopSlots[troopKey][5] = 1;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] = 1;
 						return 1;
 					}
-					RLB.troopSlots[troopKey][5] = 0;
+					RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] = 0;
 					return 0;
 				}
 				else
 				{
-					Agent flagCarrier = RLB.agents[RLB.troopSlots[troopKey][2]];
+					Agent flagCarrier = RLB.agents[RLB.troopSlots[troopKey][RLB.slot_troop_flag_agent]];
 					// The carrier is an enemy, so the flag is being captured.
-					if (flagCarrier.Team.TeamIndex != RLB.troopSlots[troopKey][0])
+					if (flagCarrier.Team.TeamIndex != RLB.troopSlots[troopKey][RLB.slot_troop_flag_team])
 					{
-						RLB.troopSlots[troopKey][5] = 0;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] = 0;
 						return 0;
 					}
 					// Ranges are config units times 100; the radius is linear but the compares
@@ -826,7 +826,7 @@ namespace SwordMusketServer.RLB
 						{
 							if (distanceSquared < Config.Get().RLBEnemyRange * 100)
 							{
-								RLB.troopSlots[troopKey][5] = 0;
+								RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] = 0;
 								return 0;
 							}
 						}
@@ -840,20 +840,20 @@ namespace SwordMusketServer.RLB
 					// flag.
 					if (nearbyAllies < Config.Get().RLBAllyCount && !Mission.Current.GetMissionBehavior<MissionMultiplayerRLB>().IsPosNearFlag(flagCarrier.Position, flagCarrier.Team))
 					{
-						RLB.troopSlots[troopKey][5] = 0;
+						RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] = 0;
 						return 0;
 					}
-					RLB.troopSlots[troopKey][5] = 2;
+					RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] = 2;
 					return 2;
 				}
 			}
 			else
 			{
-				if (RLB.troopSlots[troopKey][5] == 1)
+				if (RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] == 1)
 				{
 					return 1;
 				}
-				if (RLB.troopSlots[troopKey][5] != 2)
+				if (RLB.troopSlots[troopKey][RLB.slot_troop_flag_elli] != 2)
 				{
 					return 0;
 				}
@@ -866,8 +866,8 @@ namespace SwordMusketServer.RLB
 		/// </summary>
 		public static bool SpawnsNormal(MissionPeer player)
 		{
-			string key = player.Team.TeamIndex.ToString() + "+" + player.SelectedTroopIndex.ToString() + "+" + RLB.playerSlots[player.DisplayedName][3].ToString();
-			return RLB.troopSlots[key][2] == -1;
+			string key = player.Team.TeamIndex.ToString() + "+" + player.SelectedTroopIndex.ToString() + "+" + RLB.playerSlots[player.DisplayedName][RLB.slot_player_troop_temp_add].ToString();
+			return RLB.troopSlots[key][RLB.slot_troop_flag_agent] == -1;
 		}
 
 		/// <summary>
@@ -876,8 +876,8 @@ namespace SwordMusketServer.RLB
 		/// </summary>
 		public static Vec3 ReturnSpawnPosition(MissionPeer player)
 		{
-			string key = player.Team.TeamIndex.ToString() + "+" + player.SelectedTroopIndex.ToString() + "+" + RLB.playerSlots[player.DisplayedName][3].ToString();
-			Agent agent = RLB.agents[RLB.troopSlots[key][2]];
+			string key = player.Team.TeamIndex.ToString() + "+" + player.SelectedTroopIndex.ToString() + "+" + RLB.playerSlots[player.DisplayedName][RLB.slot_player_troop_temp_add].ToString();
+			Agent agent = RLB.agents[RLB.troopSlots[key][RLB.slot_troop_flag_agent]];
 			Vec3 carrierPosition = agent.Position;
 			Vec3 offset = new Vec3(0f, 1f, 0f, -1f);
 			Random random = new Random();
@@ -890,10 +890,10 @@ namespace SwordMusketServer.RLB
 
 		public static void OnSpawn(MissionPeer player, int withFlag)
 		{
-			RLB.playerSlots[player.DisplayedName][0] = player.SelectedTroopIndex;
-			RLB.playerSlots[player.DisplayedName][1] = player.Team.TeamIndex;
-			RLB.playerSlots[player.DisplayedName][2] = RLB.playerSlots[player.DisplayedName][3];
-			RLB.playerSlots[player.DisplayedName][4] = -1;
+			RLB.playerSlots[player.DisplayedName][RLB.slot_player_flag_troop] = player.SelectedTroopIndex;
+			RLB.playerSlots[player.DisplayedName][RLB.slot_player_flag_team] = player.Team.TeamIndex;
+			RLB.playerSlots[player.DisplayedName][RLB.slot_player_flag_troop_temp_add] = RLB.playerSlots[player.DisplayedName][RLB.slot_player_troop_temp_add];
+			RLB.playerSlots[player.DisplayedName][RLB.slot_player_flag_slot] = -1;
 			// Each spawn costs the team one ticket.
 			RLB.setScore(player.Team, -1);
 			Agent controlledAgent = player.ControlledAgent;
@@ -907,20 +907,20 @@ namespace SwordMusketServer.RLB
 					if (RLB.isBannerPresent(controlledAgent, i))
 					{
 						withFlag = 1;
-						RLB.playerSlots[player.DisplayedName][4] = i;
+						RLB.playerSlots[player.DisplayedName][RLB.slot_player_flag_slot] = i;
 					}
 				}
 			}
 			if (withFlag == 1)
 			{
-				string key = player.Team.TeamIndex.ToString() + "+" + player.SelectedTroopIndex.ToString() + "+" + RLB.playerSlots[player.DisplayedName][3].ToString();
-				RLB.troopSlots[key][0] = player.Team.TeamIndex;
-				RLB.troopSlots[key][1] = -1;
-				RLB.troopSlots[key][2] = controlledAgent.Index;
+				string key = player.Team.TeamIndex.ToString() + "+" + player.SelectedTroopIndex.ToString() + "+" + RLB.playerSlots[player.DisplayedName][RLB.slot_player_troop_temp_add].ToString();
+				RLB.troopSlots[key][RLB.slot_troop_flag_team] = player.Team.TeamIndex;
+				RLB.troopSlots[key][RLB.slot_troop_flag_prop] = -1;
+				RLB.troopSlots[key][RLB.slot_troop_flag_agent] = controlledAgent.Index;
 				RLB.agents[controlledAgent.Index] = controlledAgent;
-				RLB.troopSlots[key][3] = -1;
-				RLB.troopSlots[key][4] = -1;
-				RLB.troopSlots[key][5] = -1;
+				RLB.troopSlots[key][RLB.slot_troop_flag_despawn_time] = -1;
+				RLB.troopSlots[key][RLB.slot_troop_flag_capture_time] = -1;
+				RLB.troopSlots[key][RLB.slot_troop_flag_elli] = -1;
 				return;
 			}
 			// Anyone not made carrier has loaded banners stripped.
@@ -959,9 +959,9 @@ namespace SwordMusketServer.RLB
 
 		public const int slot_troop_flag_agent = 2;
 
-		public const int slot_troop_flag_time1 = 3;
+		public const int slot_troop_flag_despawn_time = 3;
 
-		public const int slot_troop_flag_time2 = 4;
+		public const int slot_troop_flag_capture_time = 4;
 
 		public const int slot_troop_flag_elli = 5;
 

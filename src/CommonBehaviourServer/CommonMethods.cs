@@ -23,10 +23,8 @@ namespace SwordMusketServer.CommonBehaviourServer
         {
             if (networkCommunicator.IsSynchronized)
             {
-                // The number passed after the peer selects the message kind on the client: 3 is
-                // chat, 1 is key registration, 4 is voice, 5 is surrender, 6 is bayonet, and 7 is
-                // damage dealt.
-                Transmission.TransmissionUtils.sendMessageToClient(networkCommunicator, 3, message, colourHex);
+                // The type passed after the peer selects the message kind on the client.
+                Transmission.TransmissionUtils.sendMessageToClient(networkCommunicator, Transmission.TransmissionUtils.CommonColouredMessage, message, colourHex);
             }
         }
 
@@ -34,7 +32,7 @@ namespace SwordMusketServer.CommonBehaviourServer
         {
             if (networkCommunicator.IsSynchronized)
             {
-                Transmission.TransmissionUtils.sendMessageToClient(networkCommunicator, 1, key);
+                Transmission.TransmissionUtils.sendMessageToClient(networkCommunicator, Transmission.TransmissionUtils.EventType_ServerHotkey, key);
             }
         }
 
@@ -54,7 +52,7 @@ namespace SwordMusketServer.CommonBehaviourServer
                 {
                     if (peer.IsSynchronized)
                     {
-                        Transmission.TransmissionUtils.sendMessageToClient(peer, 4, agent, x);
+                        Transmission.TransmissionUtils.sendMessageToClient(peer, Transmission.TransmissionUtils.VoiceCommand, agent, x);
                     }
                 }
             }
@@ -71,7 +69,7 @@ namespace SwordMusketServer.CommonBehaviourServer
             {
                 if (peer.IsSynchronized)
                 {
-                    Transmission.TransmissionUtils.sendMessageToClient(peer, 5, agent, 1);
+                    Transmission.TransmissionUtils.sendMessageToClient(peer, Transmission.TransmissionUtils.Surrender, agent, 1);
                 }
             }
         }
@@ -87,7 +85,7 @@ namespace SwordMusketServer.CommonBehaviourServer
             {
                 if (peer.IsSynchronized)
                 {
-                    Transmission.TransmissionUtils.sendMessageToClient(peer, 6, agent, index);
+                    Transmission.TransmissionUtils.sendMessageToClient(peer, Transmission.TransmissionUtils.FixBayonet, agent, index);
                 }
             }
         }
@@ -102,7 +100,7 @@ namespace SwordMusketServer.CommonBehaviourServer
                 foreach (NetworkCommunicator communicator in GameNetwork.NetworkPeers)
                 {
                     if (communicator.IsSynchronized)
-                        Transmission.TransmissionUtils.sendMessageToClient(communicator, 7, networkPeer, damage);
+                        Transmission.TransmissionUtils.sendMessageToClient(communicator, Transmission.TransmissionUtils.SetDamageDealt, networkPeer, damage);
                 }
             }
         }
@@ -120,7 +118,7 @@ namespace SwordMusketServer.CommonBehaviourServer
                         var damage = communicator.GetComponent<TaleWorlds.MountAndBlade.MissionPeer>()
                             .GetComponent<CommonPeerComponent>().damageDealt;
                         if (damage > 0)
-                            Transmission.TransmissionUtils.sendMessageToClient(networkPeer, 7, communicator, damage);
+                            Transmission.TransmissionUtils.sendMessageToClient(networkPeer, Transmission.TransmissionUtils.SetDamageDealt, communicator, damage);
                     }
                 }
             }

@@ -185,12 +185,12 @@ namespace SwordMusketServer.RLB
         {
             base.HandleNewClientAfterSynchronized(networkPeer);
             RLB.OnConnect(networkPeer.GetComponent<MissionPeer>());
-            // Every new client starts with 1500 gold, the same value as InitialGold.
-            base.ChangeCurrentGoldForPeer(networkPeer.GetComponent<MissionPeer>(), 1500);
-            GameModeBaseClient.OnGoldAmountChangedForRepresentative(networkPeer.GetComponent<RLBMissionRepresentative>(), 1500);
-            // New clients start at zero points, the same value as InitialPoints, and the amount is
-            // broadcast to all synchronized peers.
-            ChangePointsForPeer(networkPeer, 0);
+            // Every new client starts with InitialGold.
+            base.ChangeCurrentGoldForPeer(networkPeer.GetComponent<MissionPeer>(), InitialGold);
+            GameModeBaseClient.OnGoldAmountChangedForRepresentative(networkPeer.GetComponent<RLBMissionRepresentative>(), InitialGold);
+            // New clients start at InitialPoints, and the amount is broadcast to all synchronized
+            // peers.
+            ChangePointsForPeer(networkPeer, InitialPoints);
 
             // Replays every synchronized player's current points to the new client, so its
             // scoreboard matches the others.
@@ -203,7 +203,7 @@ namespace SwordMusketServer.RLB
                         if (player.GetNetworkPeer() != null && player.GetNetworkPeer().IsSynchronized)
                         {
                             RLBMissionRepresentative currRepresentative = player.GetNetworkPeer().GetComponent<RLBMissionRepresentative>();
-                            TransmissionUtils.sendMessageToClient(networkPeer, 2, player.GetNetworkPeer(), currRepresentative.Points);
+                            TransmissionUtils.sendMessageToClient(networkPeer, TransmissionUtils.RLBPointsUpdateMessage, player.GetNetworkPeer(), currRepresentative.Points);
                         }
                     }
                 }
@@ -220,9 +220,9 @@ namespace SwordMusketServer.RLB
                 {
                     if (communicator.IsSynchronized)
                     {
-                        // Message id 2 carries another peer's points; the same id is used when
-                        // replaying points to a newly synchronized client.
-                        TransmissionUtils.sendMessageToClient(communicator, 2, networkPeer, newAmount);
+                        // This message type carries another peer's points; the same type is used
+                        // when replaying points to a newly synchronized client.
+                        TransmissionUtils.sendMessageToClient(communicator, TransmissionUtils.RLBPointsUpdateMessage, networkPeer, newAmount);
                     }
                 }
                 // The stored value is updated after the broadcast, so clients receive the new
@@ -238,7 +238,7 @@ namespace SwordMusketServer.RLB
             // no team, or from a None side, keeps the current gold.
             if (oldTeam != null && oldTeam != newTeam && oldTeam.Side != BattleSideEnum.None)
             {
-                base.ChangeCurrentGoldForPeer(peer.GetComponent<MissionPeer>(), 1500);
+                base.ChangeCurrentGoldForPeer(peer.GetComponent<MissionPeer>(), InitialGold);
             }
         }
 

@@ -122,7 +122,7 @@ namespace SwordMusketServer.RLB
                                     }
                                     SpawnComponent spawnComponent = SpawnComponent;
                                     Team team2 = component.Team;
-                                    MatrixFrame spawnFrame = spawnComponent.GetSpawnFrame(team2, equipment[10].Item != null, component.SpawnCountThisRound == 0);
+                                    MatrixFrame spawnFrame = spawnComponent.GetSpawnFrame(team2, equipment[EquipmentIndex.Horse].Item != null, component.SpawnCountThisRound == 0);
                                     // This only raises an assertion. The agent is still spawned
                                     // below.
                                     if (spawnFrame.IsIdentity)

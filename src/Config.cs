@@ -127,10 +127,10 @@ public class Config {
 		XmlSerializer xmlSerializer = new XmlSerializer(typeof(Config));
 		// FileMode.Create truncates an existing file. The file is written as UTF-16
 		// (Encoding.Unicode).
-		var xmlTextWriter = new System.Xml.XmlTextWriter((System.IO.Stream) new System.IO.FileStream(GetConfigPath(), System.IO.FileMode.Create), System.Text.Encoding.Unicode);
+		var xmlTextWriter = new System.Xml.XmlTextWriter(new System.IO.FileStream(GetConfigPath(), System.IO.FileMode.Create), System.Text.Encoding.Unicode);
 		xmlTextWriter.Formatting = System.Xml.Formatting.Indented;
 		xmlTextWriter.Indentation = 4;
-		xmlSerializer.Serialize((System.Xml.XmlWriter) xmlTextWriter, _instance);
+		xmlSerializer.Serialize(xmlTextWriter, _instance);
 		xmlTextWriter.Close();
 		return System.Threading.Tasks.Task.CompletedTask;
 	}
@@ -142,7 +142,7 @@ public class Config {
 	/// </summary>
 	public static System.Threading.Tasks.Task Deserialize() {
 		XmlSerializer xmlSerializer = new XmlSerializer(typeof(Config));
-		using (System.IO.Stream stream = (System.IO.Stream) new System.IO.FileStream(GetConfigPath(), System.IO.FileMode.Open))
+		using (System.IO.Stream stream = new System.IO.FileStream(GetConfigPath(), System.IO.FileMode.Open))
 			_instance = (Config) xmlSerializer.Deserialize(stream);
 		return System.Threading.Tasks.Task.CompletedTask;
 	}

@@ -37,15 +37,15 @@ public static class FixBayonet
 			doc.Load(ModuleHelper.GetModuleFullPath(SMServerConstants.ModuleName) + "ModuleData/SM_BayonetList.xml");
 			foreach (XmlNode xmlNode in doc.SelectNodes("/BayonetWeapons/bayonetWeapon"))
 			{
-				string text = xmlNode.SelectSingleNode("name")?.InnerText;
+				string bayonetName = xmlNode.SelectSingleNode("name")?.InnerText;
 				
 				// A bayonetWeapon without a nonbayonetWeapon child throws here, and a null name
 				// throws in the dictionary indexer. Both end the read.
-				string text2 = xmlNode.SelectSingleNode("nonbayonetWeapon").SelectSingleNode("name")?.InnerText;
+				string plainName = xmlNode.SelectSingleNode("nonbayonetWeapon").SelectSingleNode("name")?.InnerText;
 				
 				// Duplicate names overwrite earlier entries.
-				fixBayonetList[text2] = text;
-				unfixBayonetList[text] = text2;
+				fixBayonetList[plainName] = bayonetName;
+				unfixBayonetList[bayonetName] = plainName;
 			}
 		}
 		catch {

@@ -44,15 +44,15 @@ namespace SwordMusketServer.CommonBehaviourServer
                 return;
 
             // A value of -1 means there is no sound to play, and then nothing is sent.
-            var x = SwordMusketCommon.Warcry.ReturnRandomSoundCount(agent);
+            var sound = SwordMusketCommon.Warcry.ReturnRandomSoundCount(agent);
 
-            if (x != -1)
+            if (sound != -1)
             {
                 foreach (var peer in GameNetwork.NetworkPeers)
                 {
                     if (peer.IsSynchronized)
                     {
-                        Transmission.TransmissionUtils.sendMessageToClient(peer, Transmission.TransmissionUtils.VoiceCommand, agent, x);
+                        Transmission.TransmissionUtils.sendMessageToClient(peer, Transmission.TransmissionUtils.VoiceCommand, agent, sound);
                     }
                 }
             }

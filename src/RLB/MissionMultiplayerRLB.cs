@@ -58,9 +58,7 @@ namespace SwordMusketServer.RLB
                 NetworkCommunicator networkPeer = agent.MissionPeer.GetNetworkPeer();
                 // Spawning costs one point, so a peer that spawns at zero points goes negative;
                 // nothing here clamps the value.
-                int num = networkPeer.GetComponent<RLBMissionRepresentative>().Points;
-                num -= 1;
-                ChangePointsForPeer(networkPeer, num);
+                ChangePointsForPeer(networkPeer, networkPeer.GetComponent<RLBMissionRepresentative>().Points - 1);
             }
         }
 
@@ -255,9 +253,7 @@ namespace SwordMusketServer.RLB
                 if (affectedAgent.Team != affectorAgent.Team)
                 {
                     NetworkCommunicator networkPeer = affectorAgent.MissionPeer.GetNetworkPeer();
-                    int num = networkPeer.GetComponent<RLBMissionRepresentative>().Points;
-                    num += 1;
-                    ChangePointsForPeer(networkPeer, num);
+                    ChangePointsForPeer(networkPeer, networkPeer.GetComponent<RLBMissionRepresentative>().Points + 1);
                 }
             }
         }
@@ -282,13 +278,13 @@ namespace SwordMusketServer.RLB
         {
             // A team that is not the attackers, including a null team, is checked against the
             // defender spawn points.
-            var list1 = (team == Mission.Current.AttackerTeam ? _spawnPointsOfAttackers : _spawnPointsOfDefenders).ToList();
+            var spawnPoints = (team == Mission.Current.AttackerTeam ? _spawnPointsOfAttackers : _spawnPointsOfDefenders).ToList();
 
-            for (int i = 0; i < list1.Count; i++)
+            for (int i = 0; i < spawnPoints.Count; i++)
             {
                 // Squared distance below 1000 means within about 31.6 units of a spawn point of
                 // that team.
-                if (pos.DistanceSquared(list1[i].GlobalPosition) < 1000)
+                if (pos.DistanceSquared(spawnPoints[i].GlobalPosition) < 1000)
                 {
                     return true;
                 }

@@ -64,8 +64,8 @@ namespace SwordMusketServer.RLB
                         {
                             // Zero keeps the peer waiting on its visuals until the next tick. Any
                             // other value is handed on to RLB.OnSpawn.
-                            int team = RLB.IsAllowedToSpawn(component);
-                            if (team != 0)
+                            int withFlag = RLB.IsAllowedToSpawn(component);
+                            if (withFlag != 0)
 							{
                                 MultiplayerClassDivisions.MPHeroClass mPHeroClassForPeer = MultiplayerClassDivisions.GetMPHeroClassForPeer(component);
                                 MPOnSpawnPerkHandler onSpawnPerkHandler = GetOnSpawnPerkHandler(component);
@@ -73,13 +73,14 @@ namespace SwordMusketServer.RLB
                                 // Perks are sent only to the peer itself and its own team.
                                 GameNetwork.WriteMessage(new SyncPerksForCurrentlySelectedTroop(networkPeer, component.Perks[component.SelectedTroopIndex]));
                                 GameNetwork.EndBroadcastModuleEvent(GameNetwork.EventBroadcastFlags.ExcludeOtherTeamPlayers, networkPeer);
-                                int num = 0;
-                                bool num2 = false;
-                                // num2 is always false, so num is 1. The loop runs once with i =
-                                // 0, which makes isFemale true and uses the peer's own gender.
-                                num += (num2 ? 2 : 1);
+                                int agentCount = 0;
+                                bool spawnsTwoAgents = false;
+                                // spawnsTwoAgents is always false, so agentCount is 1. The loop
+                                // runs once with i = 0, which makes isFemale true and uses the
+                                // peer's own gender.
+                                agentCount += (spawnsTwoAgents ? 2 : 1);
                                 onSpawnPerkHandler?.GetAlternativeEquipments(false);
-                                for (int i = 0; i < num; i++)
+                                for (int i = 0; i < agentCount; i++)
                                 {
                                     bool isFemale = i == 0;
                                     BasicCharacterObject troop = mPHeroClassForPeer.HeroCharacter;
@@ -109,20 +110,16 @@ namespace SwordMusketServer.RLB
                                     agentBuildData.Equipment(equipment);
                                     GameMode.AddCosmeticItemsToEquipment(equipment, GameMode.GetUsedCosmeticsFromPeer(component, troop));
                                     agentBuildData.BodyProperties(GetBodyProperties(component, component.Culture));
-                                    AgentBuildData agentBuildData2 = agentBuildData;
-                                    BodyProperties agentBodyProperties = agentBuildData.AgentBodyProperties;
                                     // Age is read from the body properties set just above, so it
                                     // must come after that call.
-                                    agentBuildData2.Age((int)agentBodyProperties.Age);
+                                    agentBuildData.Age((int)agentBuildData.AgentBodyProperties.Age);
                                     // The formation takes the player's banner only when it has
                                     // none yet.
                                     if (component.ControlledFormation != null && component.ControlledFormation.Banner == null)
                                     {
                                         component.ControlledFormation.Banner = banner;
                                     }
-                                    SpawnComponent spawnComponent = SpawnComponent;
-                                    Team team2 = component.Team;
-                                    MatrixFrame spawnFrame = spawnComponent.GetSpawnFrame(team2, equipment[EquipmentIndex.Horse].Item != null, component.SpawnCountThisRound == 0);
+                                    MatrixFrame spawnFrame = SpawnComponent.GetSpawnFrame(component.Team, equipment[EquipmentIndex.Horse].Item != null, component.SpawnCountThisRound == 0);
                                     // This only raises an assertion. The agent is still spawned
                                     // below.
                                     if (spawnFrame.IsIdentity)
@@ -131,11 +128,9 @@ namespace SwordMusketServer.RLB
                                     }
                                     else
                                     {
-                                        Vec3 origin = spawnFrame.origin;
-                                        Vec3? agentInitialPosition = agentBuildData.AgentInitialPosition;
                                         // The spawn frame overwrites the build data only when
                                         // position or facing differ.
-                                        if (origin != agentInitialPosition || !(spawnFrame.rotation.f.AsVec2.Normalized() == agentBuildData.AgentInitialDirection))
+                                        if (spawnFrame.origin != agentBuildData.AgentInitialPosition || !(spawnFrame.rotation.f.AsVec2.Normalized() == agentBuildData.AgentInitialDirection))
                                         {
                                             agentBuildData.InitialPosition(in spawnFrame.origin);
                                             agentBuildData.InitialDirection(spawnFrame.rotation.f.AsVec2.Normalized());
@@ -148,8 +143,8 @@ namespace SwordMusketServer.RLB
                                     // The perk bonus raises the limit first, then health is filled
                                     // to the new limit. For example, 100 + 20 gives 120 health.
                                     // With no handler the bonus is 0.
-                                    float num3 = onSpawnPerkHandler?.GetHitpoints(isFemale) ?? 0f;
-                                    agent.HealthLimit += num3;
+                                    float hitpointBonus = onSpawnPerkHandler?.GetHitpoints(isFemale) ?? 0f;
+                                    agent.HealthLimit += hitpointBonus;
                                     agent.Health = agent.HealthLimit;
                                     agent.WieldInitialWeapons(Agent.WeaponWieldActionType.InstantAfterPickUp);
                                     // For custom spawn points a mounted agent's horse is moved
@@ -162,7 +157,7 @@ namespace SwordMusketServer.RLB
                                             mountAgent.TeleportToPosition(RLB.ReturnSpawnPosition(component));
                                     }
                                     OnPeerSpawnedFromVisuals2(component);
-                                    RLB.OnSpawn(component, team);
+                                    RLB.OnSpawn(component, withFlag);
                                 }
                                 // Incremented once per peer after the loop. GetSpawnFrame reads it
                                 // to tell the first spawn of the round.
@@ -203,13 +198,13 @@ namespace SwordMusketServer.RLB
 					{
 						BasicCultureObject basicCultureObject = ((component.Team.Side == BattleSideEnum.Attacker) ? cultureTeam1 : cultureTeam2);
                         MPHeroClass mPHeroClassForPeer = MultiplayerClassDivisions.GetMPHeroClassForPeer(component);
-                        int num2;
-                        // num2 is 1 when there is no class or the peer cannot afford it. For
-                        // example, cost 120 with 100 gold means the selection falls back to index
-                        // 0. No visuals are built this pass, and the next pass retries.
-                        if (mPHeroClassForPeer == null) num2 = 1;
-                        else num2 = (mPHeroClassForPeer.TroopCasualCost > GameMode.GetCurrentGoldForPeer(component)) ? 1 : 0;
-                        if (num2 != 0)
+                        int classUnavailable;
+                        // classUnavailable is 1 when there is no class or the peer cannot afford
+                        // it. For example, cost 120 with 100 gold means the selection falls back to
+                        // index 0. No visuals are built this pass, and the next pass retries.
+                        if (mPHeroClassForPeer == null) classUnavailable = 1;
+                        else classUnavailable = (mPHeroClassForPeer.TroopCasualCost > GameMode.GetCurrentGoldForPeer(component)) ? 1 : 0;
+                        if (classUnavailable != 0)
 						{
 							if (component.SelectedTroopIndex != 0)
 							{
